@@ -82,8 +82,11 @@ public class Host
     public virtual void Send(string message)
     {
         foreach (MonoBehaviour behaviour in m_behaviours)
-            if (behaviour.enabled && behaviour.gameObject.activeSelf && behaviour.GetType().GetMethod(message) != null)
-                behaviour.GetType().GetMethod(message).Invoke(behaviour, null);
+        {
+            System.Reflection.MethodInfo method = behaviour.GetType().GetMethod(message);
+            if (behaviour.enabled && behaviour.gameObject.activeSelf && method != null)
+                method.Invoke(behaviour, null);
+        }
     }
 
     public virtual void Begin()
