@@ -157,13 +157,13 @@ public class CarControl : MonoBehaviour
         else
         if (motorBalance >= 0.5f)
         {
-            m_frontMotorSlip = m_motorSlip * (1.0f - motorBalance) * 2.0f;
-            m_rearMotorSlip = m_motorSlip;
+            m_frontMotorSlip = m_motorSlip;
+            m_rearMotorSlip = m_motorSlip * (1.0f - motorBalance) * 2.0f;
         }
         else
         {
-            m_frontMotorSlip = m_motorSlip;
-            m_rearMotorSlip = m_motorSlip * motorBalance * 2.0f;
+            m_frontMotorSlip = m_motorSlip * motorBalance * 2.0f;
+            m_rearMotorSlip = m_motorSlip;
         }
         
         if (serviceMode)
@@ -174,13 +174,13 @@ public class CarControl : MonoBehaviour
         else
         if (brakeBalance >= 0.5f)
         {
-            m_frontBrakeSlip = m_brakeSlip * (1.0f - brakeBalance) * 2.0f;
-            m_rearBrakeSlip = m_brakeSlip;
+            m_frontBrakeSlip = m_brakeSlip;
+            m_rearBrakeSlip = m_brakeSlip * (1.0f - brakeBalance) * 2.0f;
         }
         else
         {
-            m_frontBrakeSlip = m_brakeSlip;
-            m_rearBrakeSlip = m_brakeSlip * brakeBalance * 2.0f;
+            m_frontBrakeSlip = m_brakeSlip * brakeBalance * 2.0f;
+            m_rearBrakeSlip = m_brakeSlip;
         }
     
         ApplyTraction(WheelFL, m_frontMotorSlip, m_frontBrakeSlip, 0.0f);

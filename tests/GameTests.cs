@@ -235,8 +235,9 @@ public class GameTests
         car.motorBalance = 0.75f;
         car.brakeBalance = 0.25f;
         car.FixedUpdate();
-        // at rest with motorMax 1, the motor slip doubles (peak slip 2)
-        Assert.Equal(new[] { 1.0f, 2, 1, 0.5f }, new[] { car.WheelFL.motorInput, car.WheelRL.motorInput, car.WheelFL.brakeInput, car.WheelRL.brakeInput });
+        // above 0.5 the front is favoured, below it the rear; at rest with motorMax 1 the motor
+        // slip doubles (peak slip 2)
+        Assert.Equal(new[] { 2.0f, 1, 0.5f, 1 }, new[] { car.WheelFL.motorInput, car.WheelRL.motorInput, car.WheelFL.brakeInput, car.WheelRL.brakeInput });
         car.serviceMode = true;
         car.FixedUpdate();
         Assert.Equal(new[] { 2.0f, 2, 1, 1 }, new[] { car.WheelFL.motorInput, car.WheelRL.motorInput, car.WheelFL.brakeInput, car.WheelRL.brakeInput });
