@@ -29,7 +29,7 @@ public class CarCameras : MonoBehaviour
         {
             // The free-view script on the driver camera is switched off; the starting local angles
             // are kept for getDriverViewAngles.
-            CamFreeView Camera = DriverFront.GetComponent(typeof(CamFreeView)) as CamFreeView;
+            CamFreeView Camera = DriverFront.GetComponent<CamFreeView>();
             if (Camera)
                 Camera.enabled = false;
             m_DriverViewAngles = DriverFront.localEulerAngles;

@@ -96,7 +96,7 @@ public class CarControl : MonoBehaviour
                                                  CenterOfMass.localPosition.z * transform.localScale.z);
 
         // get correction parameters for anit rolls and rollover effects
-        WheelCollider FrontLeftWheel = WheelFL.GetComponent(typeof(WheelCollider)) as WheelCollider;
+        WheelCollider FrontLeftWheel = WheelFL.GetComponent<WheelCollider>();
         // Centre of mass relative to the front-left wheel gives the lever arms used for the roll
         // limit.
         Vector3 localTarget = rigidbody.centerOfMass - transform.InverseTransformPoint(FrontLeftWheel.transform.position);
@@ -400,7 +400,7 @@ public class CarControl : MonoBehaviour
 
 
     public virtual void OnTriggerEnter(Collider box){
-        if (box.collider.tag == ("Finish"))
+        if (box.tag == "Finish")
         {
             finished = true;
             Debug.Log("Finished" + finished);

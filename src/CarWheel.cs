@@ -22,7 +22,7 @@ public class CarWheel : MonoBehaviour
     private float m_forwardPeakSlip;
     private float m_forwardMaxSlip;
     private float m_sidewaysPeakSlip;
-    public virtual WheelCollider getWheelCollider(){ return GetComponent(typeof(WheelCollider)) as WheelCollider; }
+    public virtual WheelCollider getWheelCollider(){ return GetComponent<WheelCollider>(); }
     public virtual float getForwardPeakSlip(){ return m_forwardPeakSlip; }
     public virtual float getForwardMaxSlip(){ return m_forwardMaxSlip; }
     public virtual float getSidewaysPeakSlip(){ return m_sidewaysPeakSlip; }

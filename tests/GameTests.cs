@@ -195,7 +195,7 @@ public class GameTests
         Host host = Begin();
         CarCameras cameras = host.cameras;
         Assert.All(cameras.FixedCameras, c => Assert.False(c.enabled));
-        Assert.False((cameras.DriverFront.GetComponent(typeof(CamFreeView)) as CamFreeView).enabled);
+        Assert.False(cameras.DriverFront.GetComponent<CamFreeView>().enabled);
         AssertNear(5, cameras.getDriverViewAngles().x);
         host.Frame();
         Assert.Equal("FixedCamera1", host.getCamera());

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        public static implicit operator bool(Object o) { return (object)o != null; }
+        public static implicit operator bool(Object o) { return o != null; }
     }
 
     public class GameObject : Object
@@ -36,7 +36,7 @@ namespace UnityEngine
             m_components.Add(component);
             return component;
         }
-        public virtual Component GetComponent(Type type) { return m_components.Find(c => type.IsInstanceOfType(c)); }
+        public virtual T GetComponent<T>() where T : Component { return m_components.Find(c => c is T) as T; }
         public static GameObject Find(string name) { return scene.Find(o => o.name == name && o.activeSelf); }
     }
 
@@ -45,9 +45,8 @@ namespace UnityEngine
         public GameObject gameObject;
         public Transform transform { get { return gameObject.transform; } }
         public string tag { get { return gameObject.tag; } }
-        public Rigidbody rigidbody { get { return GetComponent(typeof(Rigidbody)) as Rigidbody; } }
-        public Collider collider { get { return GetComponent(typeof(Collider)) as Collider; } }
-        public virtual Component GetComponent(Type type) { return gameObject.GetComponent(type); }
+        public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
+        public virtual T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
     }
 
     public class Behaviour : Component { public bool enabled = true; }
