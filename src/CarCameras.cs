@@ -29,9 +29,9 @@ public class CarCameras : MonoBehaviour
         {
             // The free-view script on the driver camera is switched off; the starting local angles
             // are kept for getDriverViewAngles.
-            CamFreeView Camera = DriverFront.GetComponent<CamFreeView>();
-            if (Camera)
-                Camera.enabled = false;
+            CamFreeView freeView = DriverFront.GetComponent<CamFreeView>();
+            if (freeView)
+                freeView.enabled = false;
             m_DriverViewAngles = DriverFront.localEulerAngles;
         }
     }

@@ -102,11 +102,11 @@ public class CarControl : MonoBehaviour
         Vector3 localTarget = rigidbody.centerOfMass - transform.InverseTransformPoint(FrontLeftWheel.transform.position);
         // Vertical arm reaches down to the contact patch: wheel radius plus half the suspension
         // travel, scaled by the body's y scale.
-        float distance = Mathf.Abs((localTarget.y+FrontLeftWheel.radius+(FrontLeftWheel.suspensionDistance/2)) * transform.localScale.y);
-        float rearDistance = Mathf.Abs(localTarget.x * transform.localScale.x);        
+        float heightDistance = Mathf.Abs((localTarget.y+FrontLeftWheel.radius+(FrontLeftWheel.suspensionDistance/2)) * transform.localScale.y);
+        float sideDistance = Mathf.Abs(localTarget.x * transform.localScale.x);        
         // Roll angle where the centre of mass sits over the wheel; e.g. arms 0.8 sideways and 0.8
         // down give 45 degrees.
-        m_maxRollAngle = Mathf.Atan2(rearDistance,distance)*Mathf.Rad2Deg;
+        m_maxRollAngle = Mathf.Atan2(sideDistance,heightDistance)*Mathf.Rad2Deg;
                 
         rigidbody.maxAngularVelocity = 10.0f;               // prevents "spinners"
         rigidbody.useConeFriction = false;                  // see NVIDIA PhysX documentation 
@@ -372,16 +372,16 @@ public class CarControl : MonoBehaviour
 
     public virtual void CalculateSteerAngles(){
         // sample way to calc turn angles
-        float l = (WheelFL.transform.position - WheelFR.transform.position).magnitude;
-        float w = (WheelFR.transform.position - WheelRR.transform.position).magnitude;
+        float track = (WheelFL.transform.position - WheelFR.transform.position).magnitude;
+        float wheelBase = (WheelFR.transform.position - WheelRR.transform.position).magnitude;
         if (steerInput > 0)
         {
             m_steerR = steerMax * steerInput;
             if (m_steerR > m_steerAngleMax)
                 m_steerR = m_steerAngleMax;
             // Ackermann steering: the outer wheel turns less than the inner one. E.g. inner 45
-            // with l/w 0.5 gives atan(1/1.5), about 33.7 degrees.
-            m_steerL = Mathf.Rad2Deg *Mathf.Atan(1 / (Mathf.Tan((90 - m_steerR) * Mathf.Deg2Rad) + (l / w)));       
+            // with track/wheelBase 0.5 gives atan(1/1.5), about 33.7 degrees.
+            m_steerL = Mathf.Rad2Deg *Mathf.Atan(1 / (Mathf.Tan((90 - m_steerR) * Mathf.Deg2Rad) + (track / wheelBase)));       
         }
         else
         if (steerInput < 0)
@@ -389,7 +389,7 @@ public class CarControl : MonoBehaviour
             m_steerL = steerMax * steerInput;
             if (m_steerL < -m_steerAngleMax)
                 m_steerL = -m_steerAngleMax;
-            m_steerR = -Mathf.Rad2Deg *Mathf.Atan(1 / (Mathf.Tan((90 + m_steerL) * Mathf.Deg2Rad) + (l / w)));
+            m_steerR = -Mathf.Rad2Deg *Mathf.Atan(1 / (Mathf.Tan((90 + m_steerL) * Mathf.Deg2Rad) + (track / wheelBase)));
         }
         else
         {
