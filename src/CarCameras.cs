@@ -67,5 +67,4 @@ public class CarCameras : MonoBehaviour
                 FixedCameras[m_currentFixedCam].enabled = false;
         }
     }
-    public virtual void Main(){ }
 }

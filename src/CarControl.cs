@@ -299,7 +299,7 @@ public class CarControl : MonoBehaviour
     public virtual void ApplyTraction(CarWheel Wheel, float motorSlip, float brakeSlip, float handBrakeInput){
         float maxMotorSlip = Wheel.getForwardPeakSlip();    // peak motor fwd slip
         float maxBrakeSlip = Wheel.getForwardMaxSlip();     // max brake fwd slip
-        WheelHit wheelHit = new WheelHit();
+        WheelHit wheelHit;
         float reqMotorSlip = 0.0f;
         float motorSlipAbs = Mathf.Abs(motorSlip);
        
@@ -489,5 +489,4 @@ public class CarControl : MonoBehaviour
         return new WaitForSeconds(0);
 
     }
-	public virtual void Main(){ }
 }
